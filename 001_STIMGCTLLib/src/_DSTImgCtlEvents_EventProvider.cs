@@ -287,6 +287,28 @@ namespace STIMGCTLLib {
             m_ConnectionPointContainer = ((IConnectionPointContainer)(container));
         }
         
+        /// <summary>
+        /// Unadvises every helper still listed and releases the connection point, under the same
+        /// lock as the add and remove blocks. Only a COM object is released: the release throws
+        /// for a managed connection point under Mono.
+        /// </summary>
+        public void Finalize() {
+            lock(this) {
+                if ((m_ConnectionPoint != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    for (int index = 0; (index < cnt); index = (index + 1)) {
+                        _DSTImgCtlEvents_SinkHelper tmpSinkHelper = ((_DSTImgCtlEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                        m_ConnectionPoint.Unadvise(tmpSinkHelper.m_dwCookie);
+                    }
+                    if (Marshal.IsComObject(m_ConnectionPoint)) {
+                        Marshal.ReleaseComObject(m_ConnectionPoint);
+                    }
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
+        }
+        
         public void Dispose() {
             this.Finalize();
             System.GC.SuppressFinalize(this);
