@@ -28,6 +28,7 @@ namespace Tests
         public void Dispose()
         {
             m_driver.Dispose();
+            Directory.Delete(m_strFolder, true);
         }
 
         private string OpenLicensed(params string[] astrFields)
