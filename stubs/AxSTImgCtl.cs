@@ -69,10 +69,6 @@ namespace AxSTIMGCTLLib
         private int m_nLastCookie = 0;
         private readonly _DSTImgCtlEvents_Event m_EventProvider;
 
-        private _DSTImgCtlEvents_MarkEndEventHandler m_MarkEnd;
-        private _DSTImgCtlEvents_MarkChangeEventHandler m_MarkChange;
-        private _DSTImgCtlEvents_UpdatePageEventHandler m_UpdatePage;
-
         private string m_strDocumentName = null;
         private SizeF[] m_aPageSizes = new SizeF[0];
         private int m_nPage = 0;
@@ -89,6 +85,11 @@ namespace AxSTIMGCTLLib
             // The provider is made as the runtime makes it for a COM event source.
             ComEventInterfaceAttribute attr = (ComEventInterfaceAttribute)Attribute.GetCustomAttribute(typeof(_DSTImgCtlEvents_Event), typeof(ComEventInterfaceAttribute));
             m_EventProvider = (_DSTImgCtlEvents_Event)Activator.CreateInstance(attr.EventProvider, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { this }, null);
+            // Connected once, as a Forms wrapper connects its event sink when it is created; the
+            // form's handlers are added to and removed from this control's own events alone.
+            m_EventProvider.MarkEnd += OnProviderMarkEnd;
+            m_EventProvider.MarkChange += OnProviderMarkChange;
+            m_EventProvider.UpdatePage += OnProviderUpdatePage;
         }
 
         public AxHost.State OcxState { get; set; }
@@ -103,79 +104,25 @@ namespace AxSTIMGCTLLib
 
         #region Events
 
-        public event _DSTImgCtlEvents_MarkEndEventHandler MarkEnd
-        {
-            add
-            {
-                if (m_MarkEnd == null)
-                {
-                    m_EventProvider.MarkEnd += OnProviderMarkEnd;
-                }
-                m_MarkEnd += value;
-            }
-            remove
-            {
-                m_MarkEnd -= value;
-                if (m_MarkEnd == null)
-                {
-                    m_EventProvider.MarkEnd -= OnProviderMarkEnd;
-                }
-            }
-        }
+        public event _DSTImgCtlEvents_MarkEndEventHandler MarkEnd;
 
-        public event _DSTImgCtlEvents_MarkChangeEventHandler MarkChange
-        {
-            add
-            {
-                if (m_MarkChange == null)
-                {
-                    m_EventProvider.MarkChange += OnProviderMarkChange;
-                }
-                m_MarkChange += value;
-            }
-            remove
-            {
-                m_MarkChange -= value;
-                if (m_MarkChange == null)
-                {
-                    m_EventProvider.MarkChange -= OnProviderMarkChange;
-                }
-            }
-        }
+        public event _DSTImgCtlEvents_MarkChangeEventHandler MarkChange;
 
-        public event _DSTImgCtlEvents_UpdatePageEventHandler UpdatePage
-        {
-            add
-            {
-                if (m_UpdatePage == null)
-                {
-                    m_EventProvider.UpdatePage += OnProviderUpdatePage;
-                }
-                m_UpdatePage += value;
-            }
-            remove
-            {
-                m_UpdatePage -= value;
-                if (m_UpdatePage == null)
-                {
-                    m_EventProvider.UpdatePage -= OnProviderUpdatePage;
-                }
-            }
-        }
+        public event _DSTImgCtlEvents_UpdatePageEventHandler UpdatePage;
 
         private void OnProviderMarkEnd(int xPos1, int yPos1, int xPos2, int yPos2)
         {
-            m_MarkEnd?.Invoke(this, new _DSTImgCtlEvents_MarkEndEvent(xPos1, yPos1, xPos2, yPos2));
+            MarkEnd?.Invoke(this, new _DSTImgCtlEvents_MarkEndEvent(xPos1, yPos1, xPos2, yPos2));
         }
 
         private void OnProviderMarkChange(int xPos1, int yPos1, int xPos2, int yPos2)
         {
-            m_MarkChange?.Invoke(this, new _DSTImgCtlEvents_MarkChangeEvent(xPos1, yPos1, xPos2, yPos2));
+            MarkChange?.Invoke(this, new _DSTImgCtlEvents_MarkChangeEvent(xPos1, yPos1, xPos2, yPos2));
         }
 
         private void OnProviderUpdatePage()
         {
-            m_UpdatePage?.Invoke(this, new _DSTImgCtlEvents_UpdatePageEvent());
+            UpdatePage?.Invoke(this, new _DSTImgCtlEvents_UpdatePageEvent());
         }
 
         private void FireEvent(Action<_DSTImgCtlEvents> call)

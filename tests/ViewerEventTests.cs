@@ -29,8 +29,8 @@ namespace Tests
             m_form.Show();
             m_viewer.LoadDocument(TestPdf.Create(TestPdf.NewFolder()));
             m_viewer.MarkChange += OnMarkChange;
-            m_viewer.MarkEnd += (sender, e) => m_events.Add("MarkEnd " + e.xPos1 + " " + e.yPos1 + " " + e.xPos2 + " " + e.yPos2);
-            m_viewer.UpdatePage += (sender, e) => m_events.Add("UpdatePage " + ((AxSTImgCtl)sender).Page);
+            m_viewer.MarkEnd += OnMarkEnd;
+            m_viewer.UpdatePage += OnUpdatePage;
         }
 
         public void Dispose()
@@ -41,6 +41,16 @@ namespace Tests
         private void OnMarkChange(object sender, _DSTImgCtlEvents_MarkChangeEvent e)
         {
             m_events.Add("MarkChange " + e.xPos1 + " " + e.yPos1 + " " + e.xPos2 + " " + e.yPos2);
+        }
+
+        private void OnMarkEnd(object sender, _DSTImgCtlEvents_MarkEndEvent e)
+        {
+            m_events.Add("MarkEnd " + e.xPos1 + " " + e.yPos1 + " " + e.xPos2 + " " + e.yPos2);
+        }
+
+        private void OnUpdatePage(object sender, _DSTImgCtlEvents_UpdatePageEvent e)
+        {
+            m_events.Add("UpdatePage " + ((AxSTImgCtl)sender).Page);
         }
 
         /// <summary>The control point of a page point: the A4 page is fitted into 580 pixels and centred.</summary>
@@ -67,10 +77,15 @@ namespace Tests
         }
 
         [Fact]
-        public void RemovedHandlerGetsNothingMoreWhileTheOtherStill()
+        public void RemovedHandlersGetNothingMoreWhileTheOthersStill()
         {
             m_viewer.MarkChange -= OnMarkChange;
             FormDriver.Drag(m_viewer, At(100, 200), At(300, 400));
+            // Removing the viewer's last handlers doesn't throw, and they get nothing more.
+            m_viewer.MarkEnd -= OnMarkEnd;
+            m_viewer.UpdatePage -= OnUpdatePage;
+            FormDriver.Drag(m_viewer, At(100, 200), At(200, 300));
+            m_viewer.Page = 2;
             Assert.Equal(new[] { "MarkEnd 100 200 300 400" }, m_events);
         }
     }
