@@ -132,16 +132,21 @@ namespace SIGNCAPLib
                 graphics.Clear(Color.White);
                 graphics.SmoothingMode = SmoothingMode.AntiAlias;
                 graphics.ScaleTransform(fScaleX, fScaleY);
-                foreach (List<int[]> stroke in aStrokes)
-                {
-                    for (int i = 1; i < stroke.Count; i++)
-                    {
-                        graphics.DrawLine(pen, stroke[i - 1][0], stroke[i - 1][1], stroke[i][0], stroke[i][1]);
-                    }
-                }
+                DrawStrokes(graphics, pen, aStrokes);
                 bitmap.SetResolution(m_nResolution, m_nResolution);
                 bitmap.Save(ms, ImageFormat.Png);
                 return ms.ToArray();
+            }
+        }
+
+        private static void DrawStrokes(Graphics graphics, Pen pen, List<List<int[]>> aStrokes)
+        {
+            foreach (List<int[]> stroke in aStrokes)
+            {
+                for (int i = 1; i < stroke.Count; i++)
+                {
+                    graphics.DrawLine(pen, stroke[i - 1][0], stroke[i - 1][1], stroke[i][0], stroke[i][1]);
+                }
             }
         }
 
@@ -211,13 +216,7 @@ namespace SIGNCAPLib
 
             private void DrawingArea_Paint(object sender, PaintEventArgs e)
             {
-                foreach (List<int[]> stroke in Strokes)
-                {
-                    for (int i = 1; i < stroke.Count; i++)
-                    {
-                        e.Graphics.DrawLine(Pens.Blue, stroke[i - 1][0], stroke[i - 1][1], stroke[i][0], stroke[i][1]);
-                    }
-                }
+                DrawStrokes(e.Graphics, Pens.Blue, Strokes);
             }
         }
     }
