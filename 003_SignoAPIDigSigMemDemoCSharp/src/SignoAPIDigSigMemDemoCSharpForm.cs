@@ -570,16 +570,19 @@ namespace SignoAPIDigSigMemDemoCSharp
                 byte[] padData      = null;
                 int iErrorCode      = 0;
                 Bitmap pictureSig = null;
+                Bitmap _picture = null;
 
                 using (MemoryStream ms = new MemoryStream((byte[])m_PadSignotec.Image))
                 {
                     pictureSig = (Bitmap)System.Drawing.Image.FromStream(ms);
 
+                    // Graphics.FromImage throws for indexed pixel formats. Copying into a new Bitmap
+                    // gives a 32-bit ARGB image that can always be drawn on. The copy is made while
+                    // the stream is open, because GDI+ may read pictureSig from it until then.
+                    _picture = new Bitmap(pictureSig);
+                    pictureSig.Dispose();
                 }
 
-                // Graphics.FromImage throws for indexed pixel formats. Copying into a new Bitmap
-                // gives a 32-bit ARGB image that can always be drawn on.
-                Bitmap _picture = new Bitmap(pictureSig);
                // At 72 dpi one point equals one pixel, so the 100-point font below is about 100
                // pixels tall whatever resolution the pad image had. At 300 dpi it would be about
                // 417 pixels.
@@ -591,7 +594,13 @@ namespace SignoAPIDigSigMemDemoCSharp
                 stringFormat.LineAlignment = StringAlignment.Far;
                 // "F" is the current culture's full date and long time. Far alignment on both axes
                 // puts the text in the bottom right corner.
-                graphics.DrawString(System.DateTime.Now.ToString("F"), new Font("Arial", 100), new SolidBrush(Color.Red), new RectangleF(0, 0, _picture.Width, _picture.Height), stringFormat);
+                Font font = new Font("Arial", 100);
+                SolidBrush brush = new SolidBrush(Color.Red);
+                graphics.DrawString(System.DateTime.Now.ToString("F"), font, brush, new RectangleF(0, 0, _picture.Width, _picture.Height), stringFormat);
+                font.Dispose();
+                brush.Dispose();
+                stringFormat.Dispose();
+                graphics.Dispose();
                
                 using (MemoryStream stream = new MemoryStream())
                 {
@@ -603,6 +612,7 @@ namespace SignoAPIDigSigMemDemoCSharp
                     padData = new byte[stream.Length];
                     stream.Read(padData, 0, (int)stream.Length);
                 }
+                _picture.Dispose();
 
 
                 //Sign the PDF now!
@@ -683,15 +693,26 @@ namespace SignoAPIDigSigMemDemoCSharp
                     {
                         // This exception is thrown when e.g. the sourcefile is not at the specified location
                         Console.WriteLine("Error:The file specified was not found.");
+                        throw;
                     }
                     catch (DirectoryNotFoundException)
                     {
                         // This exception is thrown when e.g. the sourcefile is not at the specified location
                         Console.WriteLine("Error:The file specified was not found.");
+                        throw;
                     }
                     catch (System.IO.IOException)
                     {
+                        // Passed on to the handler below, so no viewer opens an old or missing file
                         Console.WriteLine("Unknown Error");
+                        throw;
+                    }
+                    finally
+                    {
+                        if (SourceStream != null)
+                        {
+                            SourceStream.Close();
+                        }
                     }
                 }
                     
@@ -817,21 +838,30 @@ namespace SignoAPIDigSigMemDemoCSharp
                         byte[] padData = null;
                         int iErrorCode = 0;
                         Bitmap pictureSig = null;
+                        Bitmap _picture = null;
 
                         using (MemoryStream ms = new MemoryStream((byte[])m_PadSignotec.Image))
                         {
                             pictureSig = (Bitmap)System.Drawing.Image.FromStream(ms);
 
+                            // Copied while the stream is open, as in CreateNewDigSigFieldAndSign.
+                            _picture = new Bitmap(pictureSig);
+                            pictureSig.Dispose();
                         }
 
-                        Bitmap _picture = new Bitmap(pictureSig);
                         _picture.SetResolution(72, 72);
                         Graphics graphics = Graphics.FromImage(_picture);
                         graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                         StringFormat stringFormat = new StringFormat();
                         stringFormat.Alignment = StringAlignment.Far;
                         stringFormat.LineAlignment = StringAlignment.Far;
-                        graphics.DrawString(System.DateTime.Now.ToString("F"), new Font("Arial", 100), new SolidBrush(Color.Red), new RectangleF(0, 0, _picture.Width, _picture.Height), stringFormat);
+                        Font font = new Font("Arial", 100);
+                        SolidBrush brush = new SolidBrush(Color.Red);
+                        graphics.DrawString(System.DateTime.Now.ToString("F"), font, brush, new RectangleF(0, 0, _picture.Width, _picture.Height), stringFormat);
+                        font.Dispose();
+                        brush.Dispose();
+                        stringFormat.Dispose();
+                        graphics.Dispose();
 
                         using (MemoryStream stream = new MemoryStream())
                         {
@@ -841,6 +871,7 @@ namespace SignoAPIDigSigMemDemoCSharp
                             padData = new byte[stream.Length];
                             stream.Read(padData, 0, (int)stream.Length);
                         }
+                        _picture.Dispose();
                         
                         //Sign the PDF now!
                         m_signPdfDigSig.SignPdfDocumentMemory(sPadID, ref pdfInBytes, m_PadSignotec.SignData, sName, Certificate, Password, BioCertificate, BioPassword, sAdd, padData, 0, ref iErrorCode);
@@ -895,9 +926,6 @@ namespace SignoAPIDigSigMemDemoCSharp
 	
             String sAppPath  = Application.StartupPath;
             String sFilePath = sAppPath + "\\DigSigInfo.xml";
-            // The same bio certificate that protects the data at signing time is needed here to
-            // decode it.
-            byte[] BioData = File.ReadAllBytes(sAppPath + @"\signotec_BIO_CERT.p12");
             String BioDataPassword = "Password";
 
 
@@ -911,6 +939,10 @@ namespace SignoAPIDigSigMemDemoCSharp
 	
 	
             try{
+                // The same bio certificate that protects the data at signing time is needed here to
+                // decode it.
+                byte[] BioData = File.ReadAllBytes(sAppPath + @"\signotec_BIO_CERT.p12");
+
                 m_signPdfDigSig.GetReferenceCountMemory(m_PdfFileData, -1, ref iRefCount, 0);
 
                 if (iRefCount <= 0){
@@ -1008,16 +1040,28 @@ namespace SignoAPIDigSigMemDemoCSharp
                                 // This exception is thrown when e.g. the sourcefile is not 
                                 // at the specified location
                                 Console.WriteLine("Error:The file specified was not found.");
+                                throw;
                             }
                             catch (DirectoryNotFoundException)
                             {
                                 // This exception is thrown when e.g. the sourcefile is not 
                                 // at the specified location
                                 Console.WriteLine("Error:The file specified was not found.");
+                                throw;
                             }
                             catch (System.IO.IOException)
                             {
+                                // Passed on to the handler below, so no viewer shows another
+                                // field's data as this one's
                                 Console.WriteLine("Unknown Error");
+                                throw;
+                            }
+                            finally
+                            {
+                                if (SourceStream != null)
+                                {
+                                    SourceStream.Close();
+                                }
                             }
                         }
                         
@@ -1128,8 +1172,8 @@ namespace SignoAPIDigSigMemDemoCSharp
         }
 
         /// <summary>
-        /// Encodes as ASCII, so any character above 127 is written as '?'. A null string gives a
-        /// single zero byte instead of an exception.
+        /// Encodes as UTF-8, the encoding in which an XML file without a declaration is read. A
+        /// null string gives a single zero byte instead of an exception.
         /// </summary>
         public static byte[] StrToByteArray(string str)
         {
@@ -1140,7 +1184,7 @@ namespace SignoAPIDigSigMemDemoCSharp
             }
 
 
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+            System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
             return encoding.GetBytes(str);
         }
     }
