@@ -613,14 +613,16 @@ namespace SignoAPIDigSigDemoCSharp
                 string xmlDigSigInfoString = "";
                 m_signPdfDigSig.GetDSFieldInfo(m_strPdfFileName, ref xmlDigSigInfoString, 0);
 
-                // When the string is empty nothing is written. Write errors go only to the
-                // console. Either way, the viewer below opens whatever file is at fullPath.
+                // When the string is empty nothing is written, and the viewer below opens whatever
+                // file is at fullPath. A write error goes to the console and on to the handler
+                // below, so no viewer opens.
                 if (!String.IsNullOrEmpty(xmlDigSigInfoString))
                 {
+                    FileStream fs = null;
                     try
                     {
                         //Write to disk
-                        FileStream fs = new FileStream(@fullPath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Write);
+                        fs = new FileStream(@fullPath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Write);
                         var bytesText = StrToByteArray(xmlDigSigInfoString);
                         fs.Write(bytesText, 0, bytesText.Length);
                         fs.Close();
@@ -628,14 +630,24 @@ namespace SignoAPIDigSigDemoCSharp
                     catch (FileNotFoundException)
                     {
                         System.Console.WriteLine("Error:The file specified was not found.");
+                        throw;
                     }
                     catch (DirectoryNotFoundException)
                     {
                         System.Console.WriteLine("Error:The file specified was not found.");
+                        throw;
                     }
                     catch (IOException)
                     {
                         System.Console.WriteLine("Unknown Error");
+                        throw;
+                    }
+                    finally
+                    {
+                        if (fs != null)
+                        {
+                            fs.Close();
+                        }
                     }
                 }
                 // The viewer opens the same file path that was written above.
@@ -867,7 +879,8 @@ namespace SignoAPIDigSigDemoCSharp
                         }
 
                         // Biometric data is read only for fields that verified as valid. Each such
-                        // field overwrites DigSigInfo.xml and opens its own viewer.
+                        // field overwrites DigSigInfo.xml and opens its own viewer; a write error
+                        // goes on to the handler below instead.
                         if (bDigSigIsValid)
                         {
                             tempString2 = strDigSigField2Check;
@@ -880,10 +893,11 @@ namespace SignoAPIDigSigDemoCSharp
                             m_signPdfDigSig.GetReference(m_strPdfFileName, -1, tempString2, strBIO_CERT_FILE, strBIO_CERT_PWD, ref xmlStream, ref xmlBioDataInfo, 1);
                             if (!String.IsNullOrEmpty(xmlBioDataInfo))
                             {
+                                FileStream fs = null;
                                 try
                                 {
                                     //Write to disk
-                                    FileStream fs = new FileStream(@fullPath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Write);
+                                    fs = new FileStream(@fullPath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Write);
                                     var bytesText = StrToByteArray(xmlBioDataInfo);
                                     fs.Write(bytesText, 0, bytesText.Length);
                                     fs.Close();
@@ -891,14 +905,24 @@ namespace SignoAPIDigSigDemoCSharp
                                 catch (FileNotFoundException)
                                 {
                                     System.Console.WriteLine("Error:The file specified was not found.");
+                                    throw;
                                 }
                                 catch (DirectoryNotFoundException)
                                 {
                                     System.Console.WriteLine("Error:The file specified was not found.");
+                                    throw;
                                 }
                                 catch (IOException)
                                 {
                                     System.Console.WriteLine("Unknown Error");
+                                    throw;
+                                }
+                                finally
+                                {
+                                    if (fs != null)
+                                    {
+                                        fs.Close();
+                                    }
                                 }
                             }
                             XMLViewer XmlViewer = new XMLViewer(fullPath);
@@ -1010,15 +1034,15 @@ namespace SignoAPIDigSigDemoCSharp
         //Convert String to Byte-Array
         public static byte[] StrToByteArray(String str)
         {
-            // A null string becomes a single zero byte. ASCII encoding turns every character above
-            // 127 into '?', so the bytes on disk can differ from the XML text.
+            // A null string becomes a single zero byte. Any other string is encoded as UTF-8, the
+            // encoding in which an XML file without a declaration is read.
             if (str == null)
             {
                 var encodingNull = new System.Text.ASCIIEncoding();
                 return encodingNull.GetBytes("\0");
             }
 
-            var encoding = new System.Text.ASCIIEncoding();
+            var encoding = new System.Text.UTF8Encoding();
             return encoding.GetBytes(str);
         }
 
