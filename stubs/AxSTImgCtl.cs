@@ -1,7 +1,8 @@
 // Stand-in for the viewer ActiveX control (STIMGCTLLib) and its Windows Forms wrapper
 // (AxSTIMGCTLLib). It does not render the document: it shows the current page as a blank page of
 // that page's size, with the document's name, the page number and the selection. It is the event
-// source of the 001 interop library: its events reach the form through the event provider there.
+// source of the STIMGCTLLib interop library: its events reach the form through the event provider
+// there.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -58,7 +59,7 @@ namespace AxSTIMGCTLLib
 
     /// <summary>
     /// The viewer. Its own MarkChange, MarkEnd and UpdatePage events are raised from the handlers
-    /// that it adds to the 001 event provider, which reach it through its connection point.
+    /// that it adds to the STIMGCTLLib event provider, which reach it through its connection point.
     /// </summary>
     public class AxSTImgCtl : Control, ISupportInitialize, IConnectionPointContainer, IConnectionPoint
     {

@@ -10,7 +10,7 @@ namespace Tests
 {
     /// <summary>
     /// The viewer's events, placed on a form as the forms' InitializeComponent places it: they
-    /// pass from the viewer's connection point through the 001 provider and its sink helpers.
+    /// pass from the viewer's connection point through the STIMGCTLLib provider and its sink helpers.
     /// </summary>
     public class ViewerEventTests : IDisposable
     {
