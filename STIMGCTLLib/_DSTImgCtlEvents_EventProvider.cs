@@ -22,28 +22,10 @@ namespace STIMGCTLLib {
         /// exception if the container has no point for this interface.
         /// </summary>
         private void Init() {
-            IConnectionPoint tmpConnectionPoint = null;
-            Guid tmpIID = new System.Guid(new byte[] {
-                        114,
-                        100,
-                        148,
-                        136,
-                        81,
-                        118,
-                        36,
-                        75,
-                        160,
-                        3,
-                        0,
-                        159,
-                        116,
-                        155,
-                        118,
-                        178});
+            Guid tmpIID = typeof(_DSTImgCtlEvents).GUID;
             // The IID is passed by ref as the COM signature requires; tmpIID is a local copy, so
             // the call cannot change a shared value.
-            m_ConnectionPointContainer.FindConnectionPoint(ref tmpIID, out tmpConnectionPoint);
-            m_ConnectionPoint = ((IConnectionPoint)(tmpConnectionPoint));
+            m_ConnectionPointContainer.FindConnectionPoint(ref tmpIID, out m_ConnectionPoint);
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
         public event _DSTImgCtlEvents_MarkEndEventHandler MarkEnd {
