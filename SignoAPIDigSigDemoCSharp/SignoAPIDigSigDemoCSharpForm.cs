@@ -45,7 +45,7 @@ namespace SignoAPIDigSigDemoCSharp
         private System.Windows.Forms.Button ButtonSignAllEmptyDigSigFields;
         private System.Windows.Forms.Button ButtonVerifyFilledDigSigFields;
         private System.Windows.Forms.Button ButtonCancel;
-        private System.Windows.Forms.Button ButtonGetandDecodeBioDatafromDigSigFields;
+        private System.Windows.Forms.Button ButtonCountDigSigFields;
         private System.Windows.Forms.Button ButtonGetandDecodeBioData;
 
         protected override void Dispose(bool disposing)
@@ -63,7 +63,7 @@ namespace SignoAPIDigSigDemoCSharp
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SignoAPIDigSigDemoCSharpForm));
 
-            this.ButtonGetandDecodeBioDatafromDigSigFields = new System.Windows.Forms.Button();
+            this.ButtonCountDigSigFields = new System.Windows.Forms.Button();
             this.axSTImgCtl1 = new AxSTIMGCTLLib.AxSTImgCtl();
             this.ButtonLoadPDF = new System.Windows.Forms.Button();
             this.ButtonGetAllDigSigFieldInformations = new System.Windows.Forms.Button();
@@ -74,12 +74,12 @@ namespace SignoAPIDigSigDemoCSharp
             ((System.ComponentModel.ISupportInitialize)(this.axSTImgCtl1)).BeginInit();
             this.SuspendLayout();
             // 
-            // ButtonGetandDecodeBioDatafromDigSigFields
+            // ButtonCountDigSigFields
             // 
-            resources.ApplyResources(this.ButtonGetandDecodeBioDatafromDigSigFields, "ButtonGetandDecodeBioDatafromDigSigFields");
-            this.ButtonGetandDecodeBioDatafromDigSigFields.Name = "ButtonGetandDecodeBioDatafromDigSigFields";
-            this.ButtonGetandDecodeBioDatafromDigSigFields.UseVisualStyleBackColor = false;
-            this.ButtonGetandDecodeBioDatafromDigSigFields.Click += new System.EventHandler(this.ButtonCountDigSigFields_Click);
+            resources.ApplyResources(this.ButtonCountDigSigFields, "ButtonCountDigSigFields");
+            this.ButtonCountDigSigFields.Name = "ButtonCountDigSigFields";
+            this.ButtonCountDigSigFields.UseVisualStyleBackColor = false;
+            this.ButtonCountDigSigFields.Click += new System.EventHandler(this.ButtonCountDigSigFields_Click);
             // 
             // axSTImgCtl1
             // 
@@ -144,7 +144,7 @@ namespace SignoAPIDigSigDemoCSharp
             this.Controls.Add(this.ButtonSignAllEmptyDigSigFields);
             this.Controls.Add(this.ButtonGetAllDigSigFieldInformations);
             this.Controls.Add(this.ButtonLoadPDF);
-            this.Controls.Add(this.ButtonGetandDecodeBioDatafromDigSigFields);
+            this.Controls.Add(this.ButtonCountDigSigFields);
             this.Name = "SignoAPIDigSigDemoCSharpForm";
             this.Load += new System.EventHandler(this.Form1_Load);
             ((System.ComponentModel.ISupportInitialize)(this.axSTImgCtl1)).EndInit();

@@ -27,7 +27,7 @@ namespace SignoAPIDigSigMemDemoCSharp
         private System.Windows.Forms.Button ButtonSignAllEmptyDigSigFields;
         private System.Windows.Forms.Button ButtonVerifyFilledDigSigFields;
         private System.Windows.Forms.Button ButtonCancel;
-        private System.Windows.Forms.Button ButtonGetandDecodeBioDatafromDigSigFields;
+        private System.Windows.Forms.Button ButtonCountDigSigFields;
         private System.Windows.Forms.Button ButtonGetandDecodeBioData;
 
         private PadSignotecSignatureDevice m_PadSignotec;
@@ -47,7 +47,7 @@ namespace SignoAPIDigSigMemDemoCSharp
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SignoAPIDigSigMemDemoCSharpForm));
-            this.ButtonGetandDecodeBioDatafromDigSigFields = new System.Windows.Forms.Button();
+            this.ButtonCountDigSigFields = new System.Windows.Forms.Button();
             this.axSTImgCtl1 = new AxSTIMGCTLLib.AxSTImgCtl();
             this.ButtonLoadPDF = new System.Windows.Forms.Button();
             this.ButtonGetAllDigSigFieldInformations = new System.Windows.Forms.Button();
@@ -58,12 +58,12 @@ namespace SignoAPIDigSigMemDemoCSharp
             ((System.ComponentModel.ISupportInitialize)(this.axSTImgCtl1)).BeginInit();
             this.SuspendLayout();
             // 
-            // ButtonGetandDecodeBioDatafromDigSigFields
+            // ButtonCountDigSigFields
             // 
-            resources.ApplyResources(this.ButtonGetandDecodeBioDatafromDigSigFields, "ButtonGetandDecodeBioDatafromDigSigFields");
-            this.ButtonGetandDecodeBioDatafromDigSigFields.Name = "ButtonGetandDecodeBioDatafromDigSigFields";
-            this.ButtonGetandDecodeBioDatafromDigSigFields.UseVisualStyleBackColor = false;
-            this.ButtonGetandDecodeBioDatafromDigSigFields.Click += new System.EventHandler(this.ButtonCountDigSigFields_Click);
+            resources.ApplyResources(this.ButtonCountDigSigFields, "ButtonCountDigSigFields");
+            this.ButtonCountDigSigFields.Name = "ButtonCountDigSigFields";
+            this.ButtonCountDigSigFields.UseVisualStyleBackColor = false;
+            this.ButtonCountDigSigFields.Click += new System.EventHandler(this.ButtonCountDigSigFields_Click);
             // 
             // axSTImgCtl1
             // 
@@ -128,7 +128,7 @@ namespace SignoAPIDigSigMemDemoCSharp
             this.Controls.Add(this.ButtonSignAllEmptyDigSigFields);
             this.Controls.Add(this.ButtonGetAllDigSigFieldInformations);
             this.Controls.Add(this.ButtonLoadPDF);
-            this.Controls.Add(this.ButtonGetandDecodeBioDatafromDigSigFields);
+            this.Controls.Add(this.ButtonCountDigSigFields);
             this.Name = "SignoAPIDigSigMemDemoCSharpForm";
             this.Load += new System.EventHandler(this.Form1_Load);
             ((System.ComponentModel.ISupportInitialize)(this.axSTImgCtl1)).EndInit();
@@ -239,7 +239,7 @@ namespace SignoAPIDigSigMemDemoCSharp
         }
 
         /// <summary>
-        /// Wired to the Click of ButtonGetandDecodeBioDatafromDigSigFields in InitializeComponent.
+        /// Wired to the Click of ButtonCountDigSigFields in InitializeComponent.
         /// It shows all, signed and empty field counts in separate messages, and stops after the
         /// first message when the document has no field at all.
         /// </summary>

@@ -52,7 +52,7 @@ namespace Tests
         public void DocumentJobIsRefusedWithoutTheLicence()
         {
             m_driver.Open(TestPdf.Create(m_strFolder, "sig1"));
-            m_driver.Click("ButtonGetandDecodeBioDatafromDigSigFields");
+            m_driver.Click("ButtonCountDigSigFields");
             Assert.Equal("COM-Object error: No valid licence key is set", m_driver.Shown[1]);
         }
 
@@ -70,7 +70,7 @@ namespace Tests
             OpenLicensed("sig1");
             FormDriver.Drag(m_driver.Viewer, new Point(200, 300), new Point(350, 400));
             m_driver.Shown.Clear();
-            m_driver.Click("ButtonGetandDecodeBioDatafromDigSigFields");
+            m_driver.Click("ButtonCountDigSigFields");
             Assert.Equal(new[] { "Overall DigSig Fields found: 2", "Signed DigSig Fields found: 1", "Empty DigSig Fields found: 1" }, m_driver.Shown);
         }
 
@@ -173,7 +173,7 @@ namespace Tests
         {
             m_driver.License();
             m_driver.Shown.Clear();
-            foreach (string strButton in new[] { "ButtonGetandDecodeBioDatafromDigSigFields", "ButtonGetAllDigSigFieldInformations",
+            foreach (string strButton in new[] { "ButtonCountDigSigFields", "ButtonGetAllDigSigFieldInformations",
                                                  "ButtonSignAllEmptyDigSigFields", "ButtonVerifyFilledDigSigFields", "ButtonGetandDecodeBioData" })
             {
                 m_driver.Click(strButton);
