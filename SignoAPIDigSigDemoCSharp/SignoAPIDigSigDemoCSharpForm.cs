@@ -287,10 +287,10 @@ namespace SignoAPIDigSigDemoCSharp
                 return;
             }
 
-            int nDigSigEmptyFieldCount = -1;
+            int nDigSigSignedFieldCount = -1;
             try
             {
-                m_signPdfDigSig.GetReferenceCount(m_strPdfFileName, -1, ref nDigSigEmptyFieldCount, 0);
+                m_signPdfDigSig.GetReferenceCount(m_strPdfFileName, -1, ref nDigSigSignedFieldCount, 0);
             }
             catch (System.Runtime.InteropServices.COMException ex)
             {
@@ -300,22 +300,22 @@ namespace SignoAPIDigSigDemoCSharp
             {
                 MessageBox.Show(this, ex.Message, "Error");
             }
-            if (nDigSigEmptyFieldCount > 0)
+            if (nDigSigSignedFieldCount > 0)
             {
-                MessageBox.Show("Signed DigSig Fields found: " + nDigSigEmptyFieldCount);
+                MessageBox.Show("Signed DigSig Fields found: " + nDigSigSignedFieldCount);
             }
             else
             {
                 MessageBox.Show("No Signed DigSig Fields found in this document", "Examplesoft SignoAPI CSharp Demo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
 
-            int nDigSigFieldWithSignature = -1;
+            int nDigSigEmptyFieldCount = -1;
             // This is the total from flag 1 minus the flag-0 count, reported below as empty
             // fields. Example: 4 fields with 1 signed gives 3.
-            nDigSigFieldWithSignature = nDigSigFieldCount - nDigSigEmptyFieldCount;
-            if (nDigSigFieldWithSignature > 0)
+            nDigSigEmptyFieldCount = nDigSigFieldCount - nDigSigSignedFieldCount;
+            if (nDigSigEmptyFieldCount > 0)
             {
-                MessageBox.Show("Empty DigSig Fields found: " + nDigSigFieldWithSignature);
+                MessageBox.Show("Empty DigSig Fields found: " + nDigSigEmptyFieldCount);
             }
             else
             {
@@ -340,9 +340,9 @@ namespace SignoAPIDigSigDemoCSharp
             bool bDigSigIsValid = false;
 
             //XML-Variables
-            String tempString = "";
-            String tempString2 = "";
-            int tempInt = -1;
+            String strDigSigFieldStatus = "";
+            String strDigSigFieldName = "";
+            int iPage = -1;
             int xmlleft = 0;
             int xmltop = 0;
             int xmlright = 0;
@@ -380,18 +380,18 @@ namespace SignoAPIDigSigDemoCSharp
                         // A missing node throws NullReferenceException and a non-numeric text
                         // throws FormatException. Either one ends the loop, and the generic catch
                         // reports it, so the remaining fields are not shown.
-                        tempInt = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Page").InnerText);
+                        iPage = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Page").InnerText);
                         xmlleft = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Rect/Left").InnerText);
                         xmlright = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Rect/Right").InnerText);
                         xmltop = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Rect/Top").InnerText);
                         xmlbottom = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Rect/Bottom").InnerText);
 
-                        tempString2 = DigSigFieldList.Item(iDigSigCounter).Attributes.GetNamedItem("Name").Value.ToString();
-                        tempString = DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Status").InnerText;
+                        strDigSigFieldName = DigSigFieldList.Item(iDigSigCounter).Attributes.GetNamedItem("Name").Value.ToString();
+                        strDigSigFieldStatus = DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Status").InnerText;
 
                         // Only status 0 and 1 count as valid. Any other value, including the 3
                         // that marks an empty field, is reported as not valid.
-                        if (tempString == "0" || tempString == "1")
+                        if (strDigSigFieldStatus == "0" || strDigSigFieldStatus == "1")
                         {
                             bDigSigIsValid = true;
                         }
@@ -401,20 +401,20 @@ namespace SignoAPIDigSigDemoCSharp
                         }
 
                         //Highlight field inside document
-                        axSTImgCtl1.SetSelection(tempInt, xmlleft, xmltop, xmlright, xmlbottom, 1);
+                        axSTImgCtl1.SetSelection(iPage, xmlleft, xmltop, xmlright, xmlbottom, 1);
                         //Show message box
 
-                        tempString = "DigSig field with name: " + tempString2 + "\nPosition: (Top " + xmltop + "; Left " + xmlleft + "; Right " + xmlright + "; Bottom " + xmlbottom + ")";
+                        String strMessage = "DigSig field with name: " + strDigSigFieldName + "\nPosition: (Top " + xmltop + "; Left " + xmlleft + "; Right " + xmlright + "; Bottom " + xmlbottom + ")";
                         if (bDigSigIsValid)
                         {
-                            tempString += "\nis VALID!";
+                            strMessage += "\nis VALID!";
                         }
                         else
                         {
-                            tempString += "\nis NOT VALID!";
+                            strMessage += "\nis NOT VALID!";
                         }
 
-                        MessageBox.Show(tempString);
+                        MessageBox.Show(strMessage);
                     }
 
                     // Removes the highlight left on the last field shown.
@@ -455,13 +455,13 @@ namespace SignoAPIDigSigDemoCSharp
             string strDigSigFieldNameXML = "";
 
             int targetLeft = -1;
-            int targetRigth = -1;
+            int targetRight = -1;
             int targetTop = -1;
             int targetBottom = -1;
 
             //Get last mark within image viewer as new DigSig-Field position
             targetLeft = m_rectSignatureRectangle.Left;
-            targetRigth = m_rectSignatureRectangle.Right;
+            targetRight = m_rectSignatureRectangle.Right;
             targetTop = m_rectSignatureRectangle.Top;
             targetBottom = m_rectSignatureRectangle.Bottom;
 
@@ -534,7 +534,6 @@ namespace SignoAPIDigSigDemoCSharp
 
                 // Getting Bio-Metric information
                 String sPadId = m_PadSignotec.PadID;
-                String sFieldName = strDigSigFieldName;
                 // The new-field path sends Rect and Page so the field is created at the marked
                 // area. The empty-field path below sends neither, because its name already refers
                 // to an existing field.
@@ -548,7 +547,7 @@ namespace SignoAPIDigSigDemoCSharp
                 sSignatureInfo += "<CustomText><Text>Max Mustermann</Text></CustomText>\n";
                 sSignatureInfo += "<Rect>\n";                                                           // START RECT
                 sSignatureInfo += "<Left>" + targetLeft + "</Left>\n";
-                sSignatureInfo += "<Right>" + targetRigth + "</Right>\n";
+                sSignatureInfo += "<Right>" + targetRight + "</Right>\n";
                 sSignatureInfo += "<Top>" + targetTop + "</Top>\n";
                 sSignatureInfo += "<Bottom>" + targetBottom + "</Bottom>\n";
                 sSignatureInfo += "</Rect>\n";                                                          // END RECT
@@ -566,8 +565,8 @@ namespace SignoAPIDigSigDemoCSharp
                 // drawn. The window text and pad type are set before Capture so that the capture
                 // runs with them.
                 m_signPdfDigSig.SignPdfDocument(sPadId, m_strPdfFileName, m_PadSignotec.SignData,
-                                               sFieldName, CERT_FILE, CERT_PWD, BIO_CERT_FILE, BIO_CERT_PWD,
-                                               (short)0, sSignatureInfo, (short)0);
+                                               strDigSigFieldName, CERT_FILE, CERT_PWD, BIO_CERT_FILE, BIO_CERT_PWD,
+                                               0, sSignatureInfo, 0);
 
                 // The file is reloaded so the viewer shows the document with the new signature.
                 // The page is set after the reload so the view ends on the page just signed.
@@ -672,13 +671,13 @@ namespace SignoAPIDigSigDemoCSharp
                 return;
             }
 
+            int nDigSigSignedFieldCount = 0;
             int nDigSigFieldCount = 0;
-            int nDigSigCount = 0;
             int nDigSigEmptyFieldCount = 0;
 
-            String tempString = "";
-            String tempString2 = "";
-            int tempInt = -1;
+            String strDigSigFieldStatus = "";
+            String strDigSigFieldName = "";
+            int iPage = -1;
             int xmlleft = 0;
             int xmltop = 0;
             int xmlright = 0;
@@ -687,10 +686,10 @@ namespace SignoAPIDigSigDemoCSharp
             try
             {
                 //Query all DigSig-Fields & signed DigSig-Fields
-                m_signPdfDigSig.GetReferenceCount(m_strPdfFileName, -1, ref nDigSigFieldCount, 0);
-                m_signPdfDigSig.GetReferenceCount(m_strPdfFileName, -1, ref nDigSigCount, 1);
+                m_signPdfDigSig.GetReferenceCount(m_strPdfFileName, -1, ref nDigSigSignedFieldCount, 0);
+                m_signPdfDigSig.GetReferenceCount(m_strPdfFileName, -1, ref nDigSigFieldCount, 1);
                 //Collect empty DigSig-FieldsCount
-                nDigSigEmptyFieldCount = nDigSigCount - nDigSigFieldCount;
+                nDigSigEmptyFieldCount = nDigSigFieldCount - nDigSigSignedFieldCount;
 
                 if (nDigSigEmptyFieldCount > 0)
                 {
@@ -713,31 +712,30 @@ namespace SignoAPIDigSigDemoCSharp
                     for (int iDigSigCounter = 0; iDigSigCounter < DigSigFieldList.Count; iDigSigCounter++)
                     {
                         //Extract page
-                        tempInt = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Page").InnerText);
+                        iPage = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Page").InnerText);
                         //Extract Rect
                         xmlleft = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Rect/Left").InnerText);
                         xmlright = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Rect/Right").InnerText);
                         xmltop = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Rect/Top").InnerText);
                         xmlbottom = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Rect/Bottom").InnerText);
 
-                        tempString2 = DigSigFieldList.Item(iDigSigCounter).Attributes.GetNamedItem("Name").Value.ToString();
-                        tempString = DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Status").InnerText;
+                        strDigSigFieldName = DigSigFieldList.Item(iDigSigCounter).Attributes.GetNamedItem("Name").Value.ToString();
+                        strDigSigFieldStatus = DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Status").InnerText;
 
                         //Empty signature --> 3
-                        if (tempString == "3")
+                        if (strDigSigFieldStatus == "3")
                         {
                             //Highlight field inside document
-                            axSTImgCtl1.SetSelection(tempInt, xmlleft, xmltop, xmlright, xmlbottom, 1);
+                            axSTImgCtl1.SetSelection(iPage, xmlleft, xmltop, xmlright, xmlbottom, 1);
 
                             //Use PadAPI for signing procress:
 
-                            m_PadSignotec.SetWindowText(tempString2);
+                            m_PadSignotec.SetWindowText(strDigSigFieldName);
                             m_PadSignotec.SetPadType((short)signotecCaptureDevices.SIGNOTEC_PadV4); 
                             m_PadSignotec.Capture();
 
                             // Getting Bio-Metric information
                             String sPadId = m_PadSignotec.PadID;
-                            String sFieldName = tempString2;
                             String RUN_DIRECTORY = Application.StartupPath;
                             String sSignatureInfo = "<?xml version=\"1.0\" encoding=\"ISO-8859-1\" ?>\n";
                             sSignatureInfo += "<SIGNATURE_INFO>\n";                                 // START SIGNATURE_INFO
@@ -761,13 +759,13 @@ namespace SignoAPIDigSigDemoCSharp
                             String BIO_CERT_PWD = "Password";
 
                             m_signPdfDigSig.SignPdfDocument(sPadId, m_strPdfFileName, m_PadSignotec.SignData,
-                                                           sFieldName, CERT_FILE, CERT_PWD, BIO_CERT_FILE, BIO_CERT_PWD,
+                                                           strDigSigFieldName, CERT_FILE, CERT_PWD, BIO_CERT_FILE, BIO_CERT_PWD,
                                                            0, sSignatureInfo, 0);
 
                             LoadPdf();
 
                             //Switch to signed field
-                            axSTImgCtl1.Page = tempInt;
+                            axSTImgCtl1.Page = iPage;
                             axSTImgCtl1.FitTo(0);
                         }
                     }
@@ -797,13 +795,12 @@ namespace SignoAPIDigSigDemoCSharp
                 return;
             }
 
-            int nDigSigFieldCount = -1;
+            int nDigSigSignedFieldCount = -1;
             int nDigSigCount = -1;
 
             //XML-Variables
-            String tempString = "";
-            String tempString2 = "";
-            int tempInt = -1;
+            String strDigSigFieldStatus = "";
+            int iPage = -1;
             String xmlDigSigInfo = "";
             String xmlBioDataInfo = "";
             bool bDigSigIsValid = false;
@@ -826,10 +823,10 @@ namespace SignoAPIDigSigDemoCSharp
             try
             {
                 //Query all signed DigSig-Fields
-                m_signPdfDigSig.GetReferenceCount(m_strPdfFileName, -1, ref nDigSigFieldCount, 0);
+                m_signPdfDigSig.GetReferenceCount(m_strPdfFileName, -1, ref nDigSigSignedFieldCount, 0);
                 // The guard uses the flag-0 count, so a document with only empty fields is not
                 // verified.
-                if (nDigSigFieldCount <= 0)
+                if (nDigSigSignedFieldCount <= 0)
                 {
                     MessageBox.Show("No (signed) DigSig fields found in this document! Unable to verify!");
                     return;
@@ -858,7 +855,7 @@ namespace SignoAPIDigSigDemoCSharp
                     for (int iDigSigCounter = 0; iDigSigCounter < DigSigFieldList.Count; iDigSigCounter++)
                     {
                         //Extrakt page from xml from signature-tag
-                        tempInt = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Page").InnerText);
+                        iPage = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Page").InnerText);
                         //Extrakt Rect from xml from rect-tag
                         xmlleft = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Rect/Left").InnerText);
                         xmlright = Convert.ToInt32(DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Rect/Right").InnerText);
@@ -867,9 +864,9 @@ namespace SignoAPIDigSigDemoCSharp
                         //extract name of signature field
                         strDigSigField2Check = DigSigFieldList.Item(iDigSigCounter).Attributes.GetNamedItem("Name").Value.ToString();
                         //Extract status of signature
-                        tempString = DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Status").InnerText;
+                        strDigSigFieldStatus = DigSigFieldList.Item(iDigSigCounter).SelectSingleNode("Status").InnerText;
 
-                        if (tempString == "0" || tempString == "1")
+                        if (strDigSigFieldStatus == "0" || strDigSigFieldStatus == "1")
                         {
                             bDigSigIsValid = true;
                         }
@@ -883,14 +880,13 @@ namespace SignoAPIDigSigDemoCSharp
                         // goes on to the handler below instead.
                         if (bDigSigIsValid)
                         {
-                            tempString2 = strDigSigField2Check;
                             //Highlight field inside document
-                            axSTImgCtl1.SetSelection(tempInt, xmlleft, xmltop, xmlright, xmlbottom, 1);
+                            axSTImgCtl1.SetSelection(iPage, xmlleft, xmltop, xmlright, xmlbottom, 1);
 
                             // Reads the biometric data of this field with the biometric
                             // certificate. The last argument is 1, and the result comes back as
                             // XML in xmlBioDataInfo.
-                            m_signPdfDigSig.GetReference(m_strPdfFileName, -1, tempString2, strBIO_CERT_FILE, strBIO_CERT_PWD, ref xmlStream, ref xmlBioDataInfo, 1);
+                            m_signPdfDigSig.GetReference(m_strPdfFileName, -1, strDigSigField2Check, strBIO_CERT_FILE, strBIO_CERT_PWD, ref xmlStream, ref xmlBioDataInfo, 1);
                             if (!String.IsNullOrEmpty(xmlBioDataInfo))
                             {
                                 FileStream fs = null;
@@ -1011,8 +1007,8 @@ namespace SignoAPIDigSigDemoCSharp
                 e.IsInputKey = false;
 
                 //image control: set focus to next button
-                Control[] temp = this.Controls.Find("ButtonLoadPDF", true);
-                temp[0].Select();
+                Control[] ctrl = this.Controls.Find("ButtonLoadPDF", true);
+                ctrl[0].Select();
             }
             else
             {
