@@ -253,11 +253,11 @@ namespace SignoAPIDigSigMemDemoCSharp
 
             // Stays 0 if the call throws, so the method then shows the warning and returns after
             // the error message.
-            int iRefCountOrg    = 0;
+            int iRefCountAll    = 0;
             try
             {
                 //-1 is for ALL Pages of the PDF Document, 1 - for all Sigs
-                m_signPdfDigSig.GetReferenceCountMemory(m_PdfFileData, -1, ref iRefCountOrg, 1);
+                m_signPdfDigSig.GetReferenceCountMemory(m_PdfFileData, -1, ref iRefCountAll, 1);
             }
             catch (COMException comerr)
             {
@@ -268,9 +268,9 @@ namespace SignoAPIDigSigMemDemoCSharp
                 MessageBox.Show(this, generr.Message, "Error");
             }
 
-            if (iRefCountOrg > 0)
+            if (iRefCountAll > 0)
             {
-                string sMessageBox = ("Overall DigSig Fields found: " + iRefCountOrg);
+                string sMessageBox = ("Overall DigSig Fields found: " + iRefCountAll);
                 MessageBox.Show(sMessageBox);
             }
             else
@@ -312,7 +312,7 @@ namespace SignoAPIDigSigMemDemoCSharp
             int iRefCountEmpty = -1;
             // Empty fields are all fields minus signed ones. For example, 5 fields with 2 signed
             // gives 3 empty.
-            iRefCountEmpty = iRefCountOrg - iRefCountSigned;
+            iRefCountEmpty = iRefCountAll - iRefCountSigned;
 
             if (iRefCountEmpty > 0){
                 string sMessageBox = ("Empty DigSig Fields found: " + iRefCountEmpty);
@@ -435,7 +435,7 @@ namespace SignoAPIDigSigMemDemoCSharp
                 //Enable the interface fields to get them (not the fields drawn) to set the selection 
                 if (iPDFFormMode == (int)PdfFormularMode.PDFFM_FORMFIELD)
                 {
-                    axSTImgCtl1.EnablePDFFormularMode(1);
+                    axSTImgCtl1.EnablePDFFormularMode((int)PdfFormularMode.PDFFM_FORMFIELD);
                 }
 
             }
@@ -533,7 +533,6 @@ namespace SignoAPIDigSigMemDemoCSharp
                 m_PadSignotec.Capture();
 
                 String sPadID   = m_PadSignotec.PadID;
-                String sName    = sFieldName;
                 String sAdd     =
                    "<?xml version=\"1.0\" encoding=\"ISO-8859-1\" ?>\n";
                 sAdd += "<SIGNATURE_INFO>\n";
@@ -564,13 +563,13 @@ namespace SignoAPIDigSigMemDemoCSharp
                 byte[] BioCertificate = File.ReadAllBytes(sAppPath + @"\signotec_BIO_CERT.p12");
                 String BioPassword    = "Password";
 
-                Object pdfInBytes   = (object)m_PdfFileData;
+                Object pdfInBytes   = m_PdfFileData;
                 
                 //Get the background bitmap of the signature pad and add a timestamp in red Color text to it
                 byte[] padData      = null;
                 int iErrorCode      = 0;
                 Bitmap pictureSig = null;
-                Bitmap _picture = null;
+                Bitmap picture = null;
 
                 using (MemoryStream ms = new MemoryStream((byte[])m_PadSignotec.Image))
                 {
@@ -579,15 +578,15 @@ namespace SignoAPIDigSigMemDemoCSharp
                     // Graphics.FromImage throws for indexed pixel formats. Copying into a new Bitmap
                     // gives a 32-bit ARGB image that can always be drawn on. The copy is made while
                     // the stream is open, because GDI+ may read pictureSig from it until then.
-                    _picture = new Bitmap(pictureSig);
+                    picture = new Bitmap(pictureSig);
                     pictureSig.Dispose();
                 }
 
                // At 72 dpi one point equals one pixel, so the 100-point font below is about 100
                // pixels tall whatever resolution the pad image had. At 300 dpi it would be about
                // 417 pixels.
-               _picture.SetResolution(72, 72);
-                Graphics graphics = Graphics.FromImage(_picture);
+               picture.SetResolution(72, 72);
+                Graphics graphics = Graphics.FromImage(picture);
                 graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                 StringFormat stringFormat = new StringFormat();
                 stringFormat.Alignment = StringAlignment.Far;
@@ -596,7 +595,7 @@ namespace SignoAPIDigSigMemDemoCSharp
                 // puts the text in the bottom right corner.
                 Font font = new Font("Arial", 100);
                 SolidBrush brush = new SolidBrush(Color.Red);
-                graphics.DrawString(System.DateTime.Now.ToString("F"), font, brush, new RectangleF(0, 0, _picture.Width, _picture.Height), stringFormat);
+                graphics.DrawString(System.DateTime.Now.ToString("F"), font, brush, new RectangleF(0, 0, picture.Width, picture.Height), stringFormat);
                 font.Dispose();
                 brush.Dispose();
                 stringFormat.Dispose();
@@ -604,7 +603,7 @@ namespace SignoAPIDigSigMemDemoCSharp
                
                 using (MemoryStream stream = new MemoryStream())
                 {
-                    _picture.Save(stream, ImageFormat.Png);
+                    picture.Save(stream, ImageFormat.Png);
 
                     // Save leaves the position at the end of the stream, so it is rewound before
                     // the bytes are copied out.
@@ -612,12 +611,12 @@ namespace SignoAPIDigSigMemDemoCSharp
                     padData = new byte[stream.Length];
                     stream.Read(padData, 0, (int)stream.Length);
                 }
-                _picture.Dispose();
+                picture.Dispose();
 
 
                 //Sign the PDF now!
               
-                m_signPdfDigSig.SignPdfDocumentMemory(sPadID, ref pdfInBytes, m_PadSignotec.SignData, sName, Certificate, Password, BioCertificate, BioPassword, sAdd, padData, 0, ref iErrorCode);
+                m_signPdfDigSig.SignPdfDocumentMemory(sPadID, ref pdfInBytes, m_PadSignotec.SignData, sFieldName, Certificate, Password, BioCertificate, BioPassword, sAdd, padData, 0, ref iErrorCode);
 
                 // The signing call replaces pdfInBytes with the signed document. It becomes the
                 // new in-memory PDF, so later counts and signatures see this signature.
@@ -656,16 +655,16 @@ namespace SignoAPIDigSigMemDemoCSharp
                 return;
             }
 
-            int iRefCountOrg    = 0;
+            int iRefCountAll    = 0;
             
             String sAppPath     = Application.StartupPath;
             String sFilePath    = sAppPath + "\\DigSigInfo.xml";
 
             try{
                 
-                m_signPdfDigSig.GetReferenceCountMemory(m_PdfFileData, -1, ref iRefCountOrg, 1); //-1 is for ALL Pages of the PDF Document
+                m_signPdfDigSig.GetReferenceCountMemory(m_PdfFileData, -1, ref iRefCountAll, 1); //-1 is for ALL Pages of the PDF Document
                 
-                if (iRefCountOrg <= 0)    {
+                if (iRefCountAll <= 0)    {
                     MessageBox.Show("No DigSig fields found in this document!");
                     return;
                 }
@@ -740,9 +739,9 @@ namespace SignoAPIDigSigMemDemoCSharp
                 return;
             }
 
-            int iRefCountOrg    = 0;        //0 - for signed Sigs
+            int iRefCountSigned = 0;        //0 - for signed Sigs
             int iRefCountAll    = 0;        //1 - for all Sigs     
-            int iRefDiff        = 0;
+            int iRefCountEmpty  = 0;
 
             string sInfo        = "";
             string sFieldStatus = "";
@@ -757,13 +756,13 @@ namespace SignoAPIDigSigMemDemoCSharp
             try{
                 //-1 is for ALL Pages of the PDF Document
                 
-                m_signPdfDigSig.GetReferenceCountMemory(m_PdfFileData, -1, ref iRefCountOrg, 0);
+                m_signPdfDigSig.GetReferenceCountMemory(m_PdfFileData, -1, ref iRefCountSigned, 0);
                 m_signPdfDigSig.GetReferenceCountMemory(m_PdfFileData, -1, ref iRefCountAll, 1);
                 // Empty fields are all fields minus signed ones. For example, 4 fields with 4
                 // signed gives 0, and the method returns without reading field info.
-                iRefDiff = iRefCountAll - iRefCountOrg;
+                iRefCountEmpty = iRefCountAll - iRefCountSigned;
 
-                if (iRefDiff <= 0){
+                if (iRefCountEmpty <= 0){
                     MessageBox.Show("No (empty) DigSig field found in this document");
                     return;
                 }
@@ -808,8 +807,7 @@ namespace SignoAPIDigSigMemDemoCSharp
 
                         
                         String sPadID       = m_PadSignotec.PadID;
-                        String sName        = sFieldName;
-                        // No Rect or Page is added here, because the field named sName already
+                        // No Rect or Page is added here, because the field named sFieldName already
                         // exists in the document.
                         String sAdd         =
                            "<?xml version=\"1.0\" encoding=\"ISO-8859-1\" ?>\n";
@@ -832,32 +830,32 @@ namespace SignoAPIDigSigMemDemoCSharp
 
                         // Taken from m_PdfFileData on every pass, so each signature is added to
                         // the document that already holds the previous ones.
-                        Object pdfInBytes   = (object)m_PdfFileData;
+                        Object pdfInBytes   = m_PdfFileData;
 
                          //Get the background bitmap of the signature pad and add a timestamp in red Color text to it
                         byte[] padData = null;
                         int iErrorCode = 0;
                         Bitmap pictureSig = null;
-                        Bitmap _picture = null;
+                        Bitmap picture = null;
 
                         using (MemoryStream ms = new MemoryStream((byte[])m_PadSignotec.Image))
                         {
                             pictureSig = (Bitmap)System.Drawing.Image.FromStream(ms);
 
                             // Copied while the stream is open, as in CreateNewDigSigFieldAndSign.
-                            _picture = new Bitmap(pictureSig);
+                            picture = new Bitmap(pictureSig);
                             pictureSig.Dispose();
                         }
 
-                        _picture.SetResolution(72, 72);
-                        Graphics graphics = Graphics.FromImage(_picture);
+                        picture.SetResolution(72, 72);
+                        Graphics graphics = Graphics.FromImage(picture);
                         graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                         StringFormat stringFormat = new StringFormat();
                         stringFormat.Alignment = StringAlignment.Far;
                         stringFormat.LineAlignment = StringAlignment.Far;
                         Font font = new Font("Arial", 100);
                         SolidBrush brush = new SolidBrush(Color.Red);
-                        graphics.DrawString(System.DateTime.Now.ToString("F"), font, brush, new RectangleF(0, 0, _picture.Width, _picture.Height), stringFormat);
+                        graphics.DrawString(System.DateTime.Now.ToString("F"), font, brush, new RectangleF(0, 0, picture.Width, picture.Height), stringFormat);
                         font.Dispose();
                         brush.Dispose();
                         stringFormat.Dispose();
@@ -865,16 +863,16 @@ namespace SignoAPIDigSigMemDemoCSharp
 
                         using (MemoryStream stream = new MemoryStream())
                         {
-                            _picture.Save(stream, ImageFormat.Png);
+                            picture.Save(stream, ImageFormat.Png);
 
                             stream.Position = 0;
                             padData = new byte[stream.Length];
                             stream.Read(padData, 0, (int)stream.Length);
                         }
-                        _picture.Dispose();
+                        picture.Dispose();
                         
                         //Sign the PDF now!
-                        m_signPdfDigSig.SignPdfDocumentMemory(sPadID, ref pdfInBytes, m_PadSignotec.SignData, sName, Certificate, Password, BioCertificate, BioPassword, sAdd, padData, 0, ref iErrorCode);
+                        m_signPdfDigSig.SignPdfDocumentMemory(sPadID, ref pdfInBytes, m_PadSignotec.SignData, sFieldName, Certificate, Password, BioCertificate, BioPassword, sAdd, padData, 0, ref iErrorCode);
                         
                         // The signed result replaces the buffer before the next field is handled,
                         // and each pass writes the file again.
@@ -921,7 +919,6 @@ namespace SignoAPIDigSigMemDemoCSharp
             bool bSigValid          = false;
             string sFieldStatus     = "";
             string sFieldName       = "";
-            string sUnsignedRedo    = "";
             object vbyteBioData     = null;
 	
             String sAppPath  = Application.StartupPath;
@@ -941,7 +938,7 @@ namespace SignoAPIDigSigMemDemoCSharp
             try{
                 // The same bio certificate that protects the data at signing time is needed here to
                 // decode it.
-                byte[] BioData = File.ReadAllBytes(sAppPath + @"\signotec_BIO_CERT.p12");
+                byte[] BioCertificate = File.ReadAllBytes(sAppPath + @"\signotec_BIO_CERT.p12");
 
                 m_signPdfDigSig.GetReferenceCountMemory(m_PdfFileData, -1, ref iRefCount, 0);
 
@@ -964,22 +961,22 @@ namespace SignoAPIDigSigMemDemoCSharp
                 doc.LoadXml(sInfo);
                 XmlNode node = doc.DocumentElement;
 
-                XmlNodeList nodelList = node.SelectNodes("descendant::digsignature");
+                XmlNodeList SignatureNodeList = node.SelectNodes("descendant::digsignature");
 
                 
 
 
-                for (int iCounter = 0; iCounter < nodelList.Count; iCounter++) {
+                for (int iCounter = 0; iCounter < SignatureNodeList.Count; iCounter++) {
                     
-                    iPage   = Convert.ToInt32(nodelList.Item(iCounter).SelectSingleNode("Page").InnerText);
+                    iPage   = Convert.ToInt32(SignatureNodeList.Item(iCounter).SelectSingleNode("Page").InnerText);
                     
-                    iLeft   = Convert.ToInt32(nodelList.Item(iCounter).SelectSingleNode("Rect/Left").InnerText);
-                    iRight  = Convert.ToInt32(nodelList.Item(iCounter).SelectSingleNode("Rect/Right").InnerText);
-                    iTop    = Convert.ToInt32(nodelList.Item(iCounter).SelectSingleNode("Rect/Top").InnerText);
-                    iBottom = Convert.ToInt32(nodelList.Item(iCounter).SelectSingleNode("Rect/Bottom").InnerText);
+                    iLeft   = Convert.ToInt32(SignatureNodeList.Item(iCounter).SelectSingleNode("Rect/Left").InnerText);
+                    iRight  = Convert.ToInt32(SignatureNodeList.Item(iCounter).SelectSingleNode("Rect/Right").InnerText);
+                    iTop    = Convert.ToInt32(SignatureNodeList.Item(iCounter).SelectSingleNode("Rect/Top").InnerText);
+                    iBottom = Convert.ToInt32(SignatureNodeList.Item(iCounter).SelectSingleNode("Rect/Bottom").InnerText);
 
-                    sFieldName = nodelList.Item(iCounter).Attributes.GetNamedItem("Name").Value.ToString();
-                    sFieldStatus = nodelList.Item(iCounter).SelectSingleNode("Status").InnerText;
+                    sFieldName = SignatureNodeList.Item(iCounter).Attributes.GetNamedItem("Name").Value.ToString();
+                    sFieldStatus = SignatureNodeList.Item(iCounter).SelectSingleNode("Status").InnerText;
 
                     // Only status "0" or "1" leads to bio-data decoding. Other fields are neither
                     // selected nor shown.
@@ -993,15 +990,14 @@ namespace SignoAPIDigSigMemDemoCSharp
 
                     if (bSigValid){
        
-                        sUnsignedRedo = sFieldName;
                         
                         axSTImgCtl1.SetSelection(iPage, iLeft, iTop, iRight, iBottom, (int)scrollupdown.Yes);
 
                         //Get the signed BioData from one of the verified digsigfields
                         m_signPdfDigSig.GetReferenceMemory(m_PdfFileData, // Memory containing the loaded PDF document
                                                     -1, // Page >> -1 -> all Pages
-                                                    sUnsignedRedo, // Name of the DigSigField
-                                                    BioData, // certificate for the BioData
+                                                    sFieldName, // Name of the DigSigField
+                                                    BioCertificate, // certificate for the BioData
                                                     BioDataPassword, // Password for the BioData certificate
                                                     ref vbyteBioData,
                                                     ref sBioData,   // BioData of DigSigField
@@ -1077,7 +1073,7 @@ namespace SignoAPIDigSigMemDemoCSharp
 
                 //Enable the interface fields to get them (not the fields drawn) to set the selection 
                 if (iPDFFormMode == (int)PdfFormularMode.PDFFM_FORMFIELD){
-                    axSTImgCtl1.EnablePDFFormularMode(1);
+                    axSTImgCtl1.EnablePDFFormularMode((int)PdfFormularMode.PDFFM_FORMFIELD);
                 }
 
             }
@@ -1179,8 +1175,8 @@ namespace SignoAPIDigSigMemDemoCSharp
         {
             if (str == null)
             {
-                System.Text.ASCIIEncoding ebcdicEncoding = new System.Text.ASCIIEncoding();
-                return ebcdicEncoding.GetBytes("\0");
+                System.Text.ASCIIEncoding encodingNull = new System.Text.ASCIIEncoding();
+                return encodingNull.GetBytes("\0");
             }
 
 
