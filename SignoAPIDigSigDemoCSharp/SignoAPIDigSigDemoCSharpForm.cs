@@ -818,7 +818,7 @@ namespace SignoAPIDigSigDemoCSharp
             int xmltop = 0;
             int xmlright = 0;
             int xmlbottom = 0;
-            object xmlStream = null;
+            object vbyteBioData = null;
 
             try
             {
@@ -886,7 +886,7 @@ namespace SignoAPIDigSigDemoCSharp
                             // Reads the biometric data of this field with the biometric
                             // certificate. The last argument is 1, and the result comes back as
                             // XML in xmlBioDataInfo.
-                            m_signPdfDigSig.GetReference(m_strPdfFileName, -1, strDigSigField2Check, strBIO_CERT_FILE, strBIO_CERT_PWD, ref xmlStream, ref xmlBioDataInfo, 1);
+                            m_signPdfDigSig.GetReference(m_strPdfFileName, -1, strDigSigField2Check, strBIO_CERT_FILE, strBIO_CERT_PWD, ref vbyteBioData, ref xmlBioDataInfo, 1);
                             if (!String.IsNullOrEmpty(xmlBioDataInfo))
                             {
                                 FileStream fs = null;
