@@ -33,7 +33,7 @@ namespace STIMGCTLLib {
                 // Locks on this instance, so all five events' add and remove blocks share one lock
                 // around Init, the list and the connection point.
                 lock(this) {
-                    if ((m_ConnectionPoint == null)) {
+                    if (m_ConnectionPoint == null) {
                         this.Init();
                     }
                     _DSTImgCtlEvents_SinkHelper tmpSinkHelper = new _DSTImgCtlEvents_SinkHelper();
@@ -50,18 +50,13 @@ namespace STIMGCTLLib {
                 lock(this) {
                     // The list is null before the first add and after the last remove, so removing
                     // a handler then is a no-op.
-                    if ((null != m_aEventSinkHelpers)) {
+                    if (null != m_aEventSinkHelpers) {
                         int cnt = m_aEventSinkHelpers.Count;
-                        int index = 0;
-                        for (
-                        ; (index < cnt); 
-                        index = (index + 1)) {
-                            _DSTImgCtlEvents_SinkHelper tmpSinkHelper;
-                            tmpSinkHelper = ((_DSTImgCtlEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                        for (int index = 0; index < cnt; index++) {
+                            _DSTImgCtlEvents_SinkHelper tmpSinkHelper = (_DSTImgCtlEvents_SinkHelper)m_aEventSinkHelpers[index];
                             // Only helpers created for this event have this delegate set, which
                             // keeps a remove from matching a handler of another event.
-                            if (((tmpSinkHelper.m_MarkEndDelegate != null) 
-                                        && (tmpSinkHelper.m_MarkEndDelegate.Equals(value) == true))) {
+                            if (tmpSinkHelper.m_MarkEndDelegate != null && tmpSinkHelper.m_MarkEndDelegate.Equals(value)) {
                                 // Breaking right after RemoveAt means the shifted indices are
                                 // never read. If the same delegate was added twice, one remove
                                 // detaches only the first match.
@@ -74,7 +69,7 @@ namespace STIMGCTLLib {
                                 // connection point is released only when the last handler of any
                                 // kind is removed. A later add then sees null and calls Init
                                 // again.
-                                if ((cnt == 1)) {
+                                if (cnt == 1) {
                                     Marshal.ReleaseComObject(m_ConnectionPoint);
                                     m_ConnectionPoint = null;
                                     m_aEventSinkHelpers = null;
@@ -91,7 +86,7 @@ namespace STIMGCTLLib {
             add {
                 lock(this) {
                     // Same lazy setup, sink and cookie steps as MarkEnd.
-                    if ((m_ConnectionPoint == null)) {
+                    if (m_ConnectionPoint == null) {
                         this.Init();
                     }
                     _DSTImgCtlEvents_SinkHelper tmpSinkHelper = new _DSTImgCtlEvents_SinkHelper();
@@ -106,19 +101,14 @@ namespace STIMGCTLLib {
                 lock(this) {
                     // Same matching and release rules as MarkEnd: one match removed, and the
                     // connection point is released once the shared list empties.
-                    if ((null != m_aEventSinkHelpers)) {
+                    if (null != m_aEventSinkHelpers) {
                         int cnt = m_aEventSinkHelpers.Count;
-                        int index = 0;
-                        for (
-                        ; (index < cnt); 
-                        index = (index + 1)) {
-                            _DSTImgCtlEvents_SinkHelper tmpSinkHelper;
-                            tmpSinkHelper = ((_DSTImgCtlEvents_SinkHelper)(m_aEventSinkHelpers[index]));
-                            if (((tmpSinkHelper.m_UpdatePageDelegate != null) 
-                                        && (tmpSinkHelper.m_UpdatePageDelegate.Equals(value) == true))) {
+                        for (int index = 0; index < cnt; index++) {
+                            _DSTImgCtlEvents_SinkHelper tmpSinkHelper = (_DSTImgCtlEvents_SinkHelper)m_aEventSinkHelpers[index];
+                            if (tmpSinkHelper.m_UpdatePageDelegate != null && tmpSinkHelper.m_UpdatePageDelegate.Equals(value)) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(tmpSinkHelper.m_dwCookie);
-                                if ((cnt == 1)) {
+                                if (cnt == 1) {
                                     Marshal.ReleaseComObject(m_ConnectionPoint);
                                     m_ConnectionPoint = null;
                                     m_aEventSinkHelpers = null;
@@ -135,7 +125,7 @@ namespace STIMGCTLLib {
             add {
                 lock(this) {
                     // Same lazy setup, sink and cookie steps as MarkEnd.
-                    if ((m_ConnectionPoint == null)) {
+                    if (m_ConnectionPoint == null) {
                         this.Init();
                     }
                     _DSTImgCtlEvents_SinkHelper tmpSinkHelper = new _DSTImgCtlEvents_SinkHelper();
@@ -149,19 +139,14 @@ namespace STIMGCTLLib {
             remove {
                 lock(this) {
                     // Same matching and release rules as MarkEnd.
-                    if ((null != m_aEventSinkHelpers)) {
+                    if (null != m_aEventSinkHelpers) {
                         int cnt = m_aEventSinkHelpers.Count;
-                        int index = 0;
-                        for (
-                        ; (index < cnt); 
-                        index = (index + 1)) {
-                            _DSTImgCtlEvents_SinkHelper tmpSinkHelper;
-                            tmpSinkHelper = ((_DSTImgCtlEvents_SinkHelper)(m_aEventSinkHelpers[index]));
-                            if (((tmpSinkHelper.m_MarkChangeDelegate != null) 
-                                        && (tmpSinkHelper.m_MarkChangeDelegate.Equals(value) == true))) {
+                        for (int index = 0; index < cnt; index++) {
+                            _DSTImgCtlEvents_SinkHelper tmpSinkHelper = (_DSTImgCtlEvents_SinkHelper)m_aEventSinkHelpers[index];
+                            if (tmpSinkHelper.m_MarkChangeDelegate != null && tmpSinkHelper.m_MarkChangeDelegate.Equals(value)) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(tmpSinkHelper.m_dwCookie);
-                                if ((cnt == 1)) {
+                                if (cnt == 1) {
                                     Marshal.ReleaseComObject(m_ConnectionPoint);
                                     m_ConnectionPoint = null;
                                     m_aEventSinkHelpers = null;
@@ -178,7 +163,7 @@ namespace STIMGCTLLib {
             add {
                 lock(this) {
                     // Same lazy setup, sink and cookie steps as MarkEnd.
-                    if ((m_ConnectionPoint == null)) {
+                    if (m_ConnectionPoint == null) {
                         this.Init();
                     }
                     _DSTImgCtlEvents_SinkHelper tmpSinkHelper = new _DSTImgCtlEvents_SinkHelper();
@@ -192,19 +177,14 @@ namespace STIMGCTLLib {
             remove {
                 lock(this) {
                     // Same matching and release rules as MarkEnd.
-                    if ((null != m_aEventSinkHelpers)) {
+                    if (null != m_aEventSinkHelpers) {
                         int cnt = m_aEventSinkHelpers.Count;
-                        int index = 0;
-                        for (
-                        ; (index < cnt); 
-                        index = (index + 1)) {
-                            _DSTImgCtlEvents_SinkHelper tmpSinkHelper;
-                            tmpSinkHelper = ((_DSTImgCtlEvents_SinkHelper)(m_aEventSinkHelpers[index]));
-                            if (((tmpSinkHelper.m_FormFieldClickedDelegate != null) 
-                                        && (tmpSinkHelper.m_FormFieldClickedDelegate.Equals(value) == true))) {
+                        for (int index = 0; index < cnt; index++) {
+                            _DSTImgCtlEvents_SinkHelper tmpSinkHelper = (_DSTImgCtlEvents_SinkHelper)m_aEventSinkHelpers[index];
+                            if (tmpSinkHelper.m_FormFieldClickedDelegate != null && tmpSinkHelper.m_FormFieldClickedDelegate.Equals(value)) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(tmpSinkHelper.m_dwCookie);
-                                if ((cnt == 1)) {
+                                if (cnt == 1) {
                                     Marshal.ReleaseComObject(m_ConnectionPoint);
                                     m_ConnectionPoint = null;
                                     m_aEventSinkHelpers = null;
@@ -221,7 +201,7 @@ namespace STIMGCTLLib {
             add {
                 lock(this) {
                     // Same lazy setup, sink and cookie steps as MarkEnd.
-                    if ((m_ConnectionPoint == null)) {
+                    if (m_ConnectionPoint == null) {
                         this.Init();
                     }
                     _DSTImgCtlEvents_SinkHelper tmpSinkHelper = new _DSTImgCtlEvents_SinkHelper();
@@ -235,19 +215,14 @@ namespace STIMGCTLLib {
             remove {
                 lock(this) {
                     // Same matching and release rules as MarkEnd.
-                    if ((null != m_aEventSinkHelpers)) {
+                    if (null != m_aEventSinkHelpers) {
                         int cnt = m_aEventSinkHelpers.Count;
-                        int index = 0;
-                        for (
-                        ; (index < cnt); 
-                        index = (index + 1)) {
-                            _DSTImgCtlEvents_SinkHelper tmpSinkHelper;
-                            tmpSinkHelper = ((_DSTImgCtlEvents_SinkHelper)(m_aEventSinkHelpers[index]));
-                            if (((tmpSinkHelper.m_FormFieldTouchedDelegate != null) 
-                                        && (tmpSinkHelper.m_FormFieldTouchedDelegate.Equals(value) == true))) {
+                        for (int index = 0; index < cnt; index++) {
+                            _DSTImgCtlEvents_SinkHelper tmpSinkHelper = (_DSTImgCtlEvents_SinkHelper)m_aEventSinkHelpers[index];
+                            if (tmpSinkHelper.m_FormFieldTouchedDelegate != null && tmpSinkHelper.m_FormFieldTouchedDelegate.Equals(value)) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(tmpSinkHelper.m_dwCookie);
-                                if ((cnt == 1)) {
+                                if (cnt == 1) {
                                     Marshal.ReleaseComObject(m_ConnectionPoint);
                                     m_ConnectionPoint = null;
                                     m_aEventSinkHelpers = null;
@@ -276,10 +251,10 @@ namespace STIMGCTLLib {
         /// </summary>
         public void Finalize() {
             lock(this) {
-                if ((m_ConnectionPoint != null)) {
+                if (m_ConnectionPoint != null) {
                     int cnt = m_aEventSinkHelpers.Count;
-                    for (int index = 0; (index < cnt); index = (index + 1)) {
-                        _DSTImgCtlEvents_SinkHelper tmpSinkHelper = ((_DSTImgCtlEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                    for (int index = 0; index < cnt; index++) {
+                        _DSTImgCtlEvents_SinkHelper tmpSinkHelper = (_DSTImgCtlEvents_SinkHelper)m_aEventSinkHelpers[index];
                         m_ConnectionPoint.Unadvise(tmpSinkHelper.m_dwCookie);
                     }
                     if (Marshal.IsComObject(m_ConnectionPoint)) {

@@ -17,31 +17,31 @@ namespace STIMGCTLLib {
         public _DSTImgCtlEvents_FormFieldTouchedEventHandler m_FormFieldTouchedDelegate;
         
         public void MarkEnd(int xPos1, int yPos1, int xPos2, int yPos2) {
-            if ((m_MarkEndDelegate != null)) {
+            if (m_MarkEndDelegate != null) {
                 m_MarkEndDelegate(xPos1, yPos1, xPos2, yPos2);
             }
         }
         
         public void MarkChange(int xPos1, int yPos1, int xPos2, int yPos2) {
-            if ((m_MarkChangeDelegate != null)) {
+            if (m_MarkChangeDelegate != null) {
                 m_MarkChangeDelegate(xPos1, yPos1, xPos2, yPos2);
             }
         }
         
         public void UpdatePage() {
-            if ((m_UpdatePageDelegate != null)) {
+            if (m_UpdatePageDelegate != null) {
                 m_UpdatePageDelegate();
             }
         }
         
         public void FormFieldClicked() {
-            if ((m_FormFieldClickedDelegate != null)) {
+            if (m_FormFieldClickedDelegate != null) {
                 m_FormFieldClickedDelegate();
             }
         }
         
         public void FormFieldTouched() {
-            if ((m_FormFieldTouchedDelegate != null)) {
+            if (m_FormFieldTouchedDelegate != null) {
                 m_FormFieldTouchedDelegate();
             }
         }
