@@ -964,10 +964,10 @@ namespace SignoAPIDigSigDemoCSharp
             m_rectSignatureRectangle = pos;
 
             //Collect current Page
-            int tempCurrentPage = axSTImgCtl1.Page;
+            int iCurrentPage = axSTImgCtl1.Page;
 
             //Call add DigSig-Field Function
-            CreateNewDigSigFieldAndSign(tempCurrentPage);
+            CreateNewDigSigFieldAndSign(iCurrentPage);
 
             // Clears the mark after signing, so the next drag starts a fresh rectangle.
             axSTImgCtl1.ClearSelection();
